@@ -1,10 +1,11 @@
 using System;
+using System.Diagnostics;
 
 namespace CALBETOR.UtilitiesLibrary.IO.Logging
 {
     /// <summary>
     /// Static debug sink for this library; TCPLink passes it exceptions raised while closing a
-    /// connection.
+    /// connection, and UDPServer the exceptions thrown by its event handlers.
     /// </summary>
     public static class CALBETORLogger
     {
@@ -15,6 +16,7 @@ namespace CALBETOR.UtilitiesLibrary.IO.Logging
         /// <param name="args"></param>
         public static void WriteDebugLine(string format, params Object[] args)
         {
+            Debug.WriteLine(format, args);
         }
 
         /// <summary>
@@ -23,6 +25,7 @@ namespace CALBETOR.UtilitiesLibrary.IO.Logging
         /// <param name="o"></param>
         public static void WriteDebugLine(object o)
         {
+            Debug.WriteLine(o);
         }
     }
 }
