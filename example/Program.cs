@@ -25,6 +25,10 @@ namespace CALBETOR.UtilitiesLibrary.Example
         /// </summary>
         private static readonly TimeSpan m_Wait = TimeSpan.FromSeconds(5);
 
+        /// <summary>
+        /// Sends each message given on the command line, or "hello", and prints what comes back.
+        /// </summary>
+        /// <param name="args">The messages to send.</param>
         public static void Main(string[] args)
         {
             string[] messages = args.Length > 0 ? args : new[] { "hello" };
