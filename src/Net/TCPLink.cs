@@ -154,6 +154,10 @@ namespace CALBETOR.UtilitiesLibrary.Net
             if (Connected)
                 throw new InvalidOperationException("The TCPLink is already connected");
 
+            // If we are already associated with a client...close it out.
+            if (m_TCPClient != null)
+                m_TCPClient.Close();
+
             m_TCPClient = new TcpClient();
             // Connect blocks until the remote host accepts or throws SocketException; the read
             // task is only started after it succeeds.
@@ -206,6 +210,10 @@ namespace CALBETOR.UtilitiesLibrary.Net
             if (tcpClient.Connected == false)
                 throw new ArgumentException("tcpClient must be connected before a link can be established.");
 
+            // If we are already associated with a client...close it out.
+            if (m_TCPClient != null)
+                m_TCPClient.Close();
+
             // The link takes over tcpClient from here on; Disconnect shuts it down and closes it.
             m_TCPClient = tcpClient;
 
@@ -237,14 +245,18 @@ namespace CALBETOR.UtilitiesLibrary.Net
                         m_TCPClient.Client.Shutdown(SocketShutdown.Both);
                         m_TCPClient.Client.Close();
                     }
-                    m_TCPClient.Close();
-                    m_TCPClient = null;
                 }
                 catch (Exception ex)
                 {
-                    // Errors from closing are only logged, so the event below is still raised and
-                    // the flag is still cleared.
+                    // Errors from closing, such as Shutdown on a link that has already dropped, are
+                    // only logged, so the client is still closed, the event below is still raised
+                    // and the flag is still cleared.
                     CALBETORLogger.WriteDebugLine(ex);
+                }
+                finally
+                {
+                    m_TCPClient.Close();
+                    m_TCPClient = null;
                 }
 
                 // Notify everyone we disconnected
@@ -316,8 +328,12 @@ namespace CALBETOR.UtilitiesLibrary.Net
                                                             RemoteIP, RemotePort, LocalPort, DateTime.Now));
                 }
             }
-            // I/O exceptions may occur when the system (i.e. Thread.Abort) aborts this thread working
-            catch (IOException) { }
+            // I/O exceptions come when the peer resets the connection or the network drops, so the
+            // link is ended as for a zero-byte read.
+            catch (IOException)
+            {
+                Disconnect();
+            }
             // If I/O exceptions do not happen, it normally means that Dispose was called while we were reading
             catch (ObjectDisposedException) { }
             // It tells us we were trashed too

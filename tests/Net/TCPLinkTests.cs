@@ -125,14 +125,20 @@ namespace CALBETOR.UtilitiesLibrary.Tests.Net
             }
         }
 
-        [Fact]
-        public void PeerClosing_RaisesDisconnectingAndEndsTheLink()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PeerClosing_RaisesDisconnectingAndEndsTheLink(bool reset)
         {
             ManualResetEventSlim disconnecting = new ManualResetEventSlim();
             m_Link.DisconnectingEvent += (s, e) => disconnecting.Set();
             m_Link.Connect(IPAddress.Loopback, m_Port);
 
-            m_Listener.AcceptTcpClient().Close();
+            Socket peer = m_Listener.AcceptSocket();
+            // A zero linger time makes Close send a reset instead of an orderly end.
+            if (reset)
+                peer.LingerState = new LingerOption(true, 0);
+            peer.Close();
 
             Assert.True(disconnecting.Wait(m_Wait), "no DisconnectingEvent");
             Assert.False(m_Link.Connected);
